@@ -1,18 +1,11 @@
-using DordaLin.Helpers;
 using PX.Common;
 using PX.Data;
 using PX.Data.BQL;
 using PX.Data.BQL.Fluent;
 using PX.Objects;
-using PX.Objects.CA;
 using PX.Objects.CS;
 using PX.Objects.IN;
 using PX.Objects.SO;
-using PX.Objects.TX;
-using PX.Objects.Common;
-using PX.Objects.Common.Discount;
-using PX.Objects.Common.DataIntegrity;
-using PX.Objects.DR;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,7 +152,7 @@ namespace DordaLin
                         // Stock may go negative only when both the sales order type flag and the
                         // component's item class allow it, and the hard-available quantity is
                         // below the line quantity.
-                        bool isNegativeQty = soOrderTypeExt.UsrCWAKUseNegQtyInKits == true && kitItemClass.NegQty == true && lAvailableQty < line.Qty;
+                        bool isNegativeQty = soOrderTypeExt?.UsrCWAKUseNegQtyInKits == true && kitItemClass.NegQty == true && lAvailableQty < line.Qty;
 
                         if (isNegativeQty)
                         {
@@ -175,7 +168,7 @@ namespace DordaLin
                                 CWAKActLogEntry.LogDirect("Negative Qty Reason Code is blank for [" + line.TranDesc?.Trim() + "] - SO [" + request.SourceSOLine?.OrderType?.Trim() + ": " + request.SourceSOLine?.OrderNbr?.Trim() + "]", CWAKActLogEntry.LogCategory.Error, request.SourceSOLine?.OrderNbr, request.SourceSOLine?.OrderType, request.SourceSOLine?.LineNbr);
                             }
                         }
-                        else if (!(soOrderTypeExt.UsrCWAKUseNegQtyInKits == true && kitItemClass.NegQty == true) && lAvailableQty < line.Qty)
+                        else if (!(soOrderTypeExt?.UsrCWAKUseNegQtyInKits == true && kitItemClass.NegQty == true) && lAvailableQty < line.Qty)
                         {
                             reason = "Not enough qty on hand for [" + line.TranDesc?.Trim() + "]";
                             CWAKActLogEntry.LogDirect("Not enough qty on hand for [" + line.TranDesc?.Trim() + "] - SO [" + request.SourceSOLine?.OrderType?.Trim() + ": " + request.SourceSOLine?.OrderNbr?.Trim() + "]", CWAKActLogEntry.LogCategory.Error, request.SourceSOLine?.OrderNbr, request.SourceSOLine?.OrderType, request.SourceSOLine?.LineNbr);
