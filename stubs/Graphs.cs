@@ -136,11 +136,12 @@ namespace PX.Objects.SO
                 siteID = soparamfilter.Current.SiteID;
             }
             var orders = adapter.Get<SOOrder>().ToList();
-            var entry = CreateInstance<SOShipmentEntry>();
-            var shipment = entry.Document.Insert(new SOShipment { SiteID = siteID, ShipDate = shipDate ?? Accessinfo.BusinessDate });
+            var entry = CreateInstance<PXGraph>();
+            var shipment = (SOShipment)entry.Caches[typeof(SOShipment)].Insert(new SOShipment { SiteID = siteID, ShipDate = shipDate ?? Accessinfo.BusinessDate });
             foreach (SOOrder order in orders)
-                entry.OrderList.Insert(new SOOrderShipment { ShipmentNbr = shipment.ShipmentNbr, OrderType = order.OrderType, OrderNbr = order.OrderNbr, SiteID = siteID });
-            entry.Save.Press();
+                entry.Caches[typeof(SOOrderShipment)].Insert(new SOOrderShipment { ShipmentNbr = shipment.ShipmentNbr, OrderType = order.OrderType, OrderNbr = order.OrderNbr, SiteID = siteID });
+            entry.Persist();
+            foreach (SOOrder order in orders) SyncOrderSites(order.OrderType, order.OrderNbr);
             return orders;
         }
 
