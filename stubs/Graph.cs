@@ -102,7 +102,7 @@ namespace PX.Data
                 {
                     var e = (Events.Args)Activator.CreateInstance(ps[0].ParameterType);
                     e.Cache = c; e.A = a;
-                    if (ps.Length == 2) Call(h.M, h.Target, e, Delegate.CreateDelegate(ps[1].ParameterType, new Relay { Next = prev }, nameof(Relay.Run)));
+                    if (ps.Length == 2) Call(h.M, h.Target, e, Delegate.CreateDelegate(ps[1].ParameterType, new Relay { Next = prev }, typeof(Relay).GetMethod(nameof(Relay.Run))));
                     else { prev?.Invoke(c, a); Call(h.M, h.Target, e); }
                 };
             }
