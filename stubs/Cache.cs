@@ -176,8 +176,8 @@ namespace PX.Data
         public class RowSelected<T> : Args<T> { }
         public class RowUpdated<T> : Args<T> { public T OldRow => (T)A.OldRow; }
         public class RowPersisting<T> : Args<T> { }
-        public class FieldUpdated<T, F> : Args<T> { public object NewValue => A.NewValue; public object OldValue => A.OldValue; }
-        public class FieldUpdated<F> : Args<object> { public object NewValue => A.NewValue; public object OldValue => A.OldValue; }
+        public class FieldUpdated<T, F> : Args<T> { public object NewValue => A.NewValue; }
+        public class FieldUpdated<F> : Args<object> { }
     }
 
     public class PXUIFieldAttribute : PXEventSubscriberAttribute

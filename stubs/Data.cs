@@ -52,7 +52,6 @@ namespace PX.Data
     public class PXDBIntAttribute : PXDBFieldAttribute { }
     public class PXDBBoolAttribute : PXDBFieldAttribute { }
     public class PXDBDecimalAttribute : PXDBFieldAttribute { }
-    public class PXDBDateAttribute : PXDBFieldAttribute { }
     public class PXDBIdentityAttribute : PXDBFieldAttribute { }
     public class PXDBCreatedByIDAttribute : PXDBFieldAttribute { }
     public class PXDBCreatedByScreenIDAttribute : PXDBFieldAttribute { }
@@ -76,7 +75,7 @@ namespace PX.Data
         public PXDefaultAttribute(Type source) { Source = source; }
         public PXPersistingCheck PersistingCheck { get; set; }
     }
-    public enum PXCacheRights { Denied, Select, Update, Insert, Delete }
+    public enum PXCacheRights { Select, Update }
     public class PXStringListAttribute : PXEventSubscriberAttribute { public PXStringListAttribute(string[] values, string[] labels) { } }
     public class PXCacheNameAttribute : Attribute { public PXCacheNameAttribute(string name) { } }
     public class PXHiddenAttribute : Attribute { }

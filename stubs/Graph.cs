@@ -203,7 +203,7 @@ namespace PX.Data
 
     public enum WebDialogResult { None, OK, Cancel, Yes, No }
     public enum MessageButtons { OK, OKCancel, YesNo }
-    public enum MessageIcon { None, Warning, Question, Error, Information }
+    public enum MessageIcon { None, Warning, Question }
     public class PXView { public WebDialogResult Answer { get; set; } }
 
     public abstract class PXSelectBase
@@ -276,7 +276,7 @@ namespace PX.Data
     }
 
     public class PXException : Exception { public PXException(string message) : base(message) { } }
-    public enum PXErrorLevel { Undefined, Warning, Error }
+    public enum PXErrorLevel { Warning, Error }
     public class PXSetPropertyException : PXException
     {
         public PXErrorLevel ErrorLevel { get; }

@@ -13,7 +13,6 @@ namespace PX.Objects.CS
         [PXDBString(20, IsKey = true)] public string ReasonCodeID { get; set; }
         public abstract class usage : BqlString.Field<usage> { }
         public string Usage { get; set; }
-        public string Descr { get; set; }
     }
     public static class ReasonCodeUsages
     {
@@ -33,7 +32,6 @@ namespace PX.Objects.AR
     {
         public abstract class bAccountID : BqlInt.Field<bAccountID> { }
         [PXDBInt(IsKey = true)] public int? BAccountID { get; set; }
-        public string AcctCD { get; set; }
     }
 }
 
@@ -54,9 +52,8 @@ namespace PX.Objects.IN
     {
         public abstract class itemClassID : BqlInt.Field<itemClassID> { }
         [PXDBInt(IsKey = true)] public int? ItemClassID { get; set; }
-        public string ItemClassCD { get; set; }
         public abstract class negQty : BqlBool.Field<negQty> { }
-        [PXUIField(DisplayName = "Allow Negative Quantity")] public bool? NegQty { get; set; }
+        public bool? NegQty { get; set; }
         public class PK : PrimaryKeyOf<INItemClass>.By<itemClassID> { public static INItemClass Find(PXGraph graph, int? itemClassID) => FindBy(graph, itemClassID); }
     }
     public class INKitSpecHdr : PXBqlTable, IBqlTable
@@ -65,7 +62,6 @@ namespace PX.Objects.IN
         [PXDBInt(IsKey = true)] public int? KitInventoryID { get; set; }
         public abstract class revisionID : BqlString.Field<revisionID> { }
         [PXDBString(10, IsKey = true)] public string RevisionID { get; set; }
-        public string Descr { get; set; }
     }
     public class INKitSpecStkDet : PXBqlTable, IBqlTable
     {
@@ -124,7 +120,6 @@ namespace PX.Objects.IN
     {
         public abstract class siteID : BqlInt.Field<siteID> { }
         [PXDBInt(IsKey = true)] public int? SiteID { get; set; }
-        public string SiteCD { get; set; }
         public abstract class branchID : BqlInt.Field<branchID> { }
         public int? BranchID { get; set; }
         public int? ReceiptLocationID { get; set; }
@@ -186,7 +181,6 @@ namespace PX.Objects.SO
     {
         public abstract class orderType : BqlString.Field<orderType> { }
         [PXDBString(2, IsKey = true)] public string OrderType { get; set; }
-        public string Descr { get; set; }
         public class PK : PrimaryKeyOf<SOOrderType>.By<orderType> { public static SOOrderType Find(PXGraph graph, string orderType) => FindBy(graph, orderType); }
     }
     public static class SOOrderStatus
@@ -209,15 +203,10 @@ namespace PX.Objects.SO
         public abstract class defaultSiteID : BqlInt.Field<defaultSiteID> { }
         public int? DefaultSiteID { get; set; }
         public abstract class shipSeparately : BqlBool.Field<shipSeparately> { }
-        public bool? ShipSeparately { get; set; }
         public abstract class minSchedOrderDate : BqlDateTime.Field<minSchedOrderDate> { }
-        public DateTime? MinSchedOrderDate { get; set; }
         public abstract class requestDate : BqlDateTime.Field<requestDate> { }
-        public DateTime? RequestDate { get; set; }
         public abstract class shipDate : BqlDateTime.Field<shipDate> { }
-        public DateTime? ShipDate { get; set; }
         public abstract class expireDate : BqlDateTime.Field<expireDate> { }
-        public DateTime? ExpireDate { get; set; }
         public static class FK
         {
             public class Carrier : KeyRelation<shipVia, PX.Objects.CS.Carrier.carrierID> { }
@@ -289,11 +278,8 @@ namespace PX.Objects.SO
         public DateTime? SchedOrderDate { get; set; }
         public DateTime? EndDate { get; set; }
         public abstract class dateSel : BqlString.Field<dateSel> { }
-        public string DateSel { get; set; }
         public abstract class carrierPluginID : BqlString.Field<carrierPluginID> { }
-        public string CarrierPluginID { get; set; }
         public abstract class shipVia : BqlString.Field<shipVia> { }
-        public string ShipVia { get; set; }
     }
     public class OrderSiteSelectorAttribute : PXEventSubscriberAttribute { }
 }

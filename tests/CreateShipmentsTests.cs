@@ -37,7 +37,7 @@ namespace DordaLin.Tests
             screen.Filter.Cache.RaiseRowSelected(screen.Filter.Current);
             Assert.True(screen.Filter.Cache.GetStateExt(screen.Filter.Current, "ShipmentDate").Visible);
             Assert.True(screen.Filter.Cache.GetStateExt(screen.Filter.Current, "SiteID").Visible);
-            Assert.Equal("SO301000$CWAKCreateKits", screen.Orders.WorkflowAction);
+            Assert.Equal(("SO301000$CWAKCreateKits", (object)1), (screen.Orders.WorkflowAction, screen.Orders.Parameters[1]));
             Assert.Equal(new[] { "000001", "000003" }, screen.Orders.Select().Select(o => o.OrderNbr));
 
             var other = Screen("SO301000$createChildOrders");

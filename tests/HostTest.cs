@@ -30,7 +30,7 @@ namespace DordaLin.Tests
         /// <summary>Warehouse 1 (receipt location 10, ship location 11); kit 100 of 2 x item 101 and 1 x item 102.</summary>
         protected static INKitSpecHdr Company(decimal wheels = 10m, decimal frames = 5m, bool frameNegQty = false)
         {
-            Add(new INSite { SiteID = 1, SiteCD = "MAIN", BranchID = 1, ReceiptLocationID = 10, ShipLocationID = 11 });
+            Add(new INSite { SiteID = 1, BranchID = 1, ReceiptLocationID = 10, ShipLocationID = 11 });
             Add(new INItemClass { ItemClassID = 1, NegQty = false });
             Add(new INItemClass { ItemClassID = 2, NegQty = frameNegQty });
             Add(new INItemClass { ItemClassID = 3, NegQty = false });

@@ -143,7 +143,9 @@ namespace DordaLin.Tests
             object uid = CWAKKitAssemblyHelper.AssembleKits(spec, 2m, 1, "EA", line, true);
 
             Assert.IsType<Guid>(uid);
-            var ext = Assert.Single(All<INKitRegister>()).GetExtension<CWAKINKitRegisterExt>();
+            var doc = Assert.Single(All<INKitRegister>());
+            Assert.True(doc.Released);
+            var ext = doc.GetExtension<CWAKINKitRegisterExt>();
             Assert.Equal(("SO", "000001", 1, true), (ext.UsrCWAKSOOrderType, ext.UsrCWAKSOOrderNbr, ext.UsrCWAKSOLineNbr.Value, ext.UsrCWAKAutoMode.Value));
             var logs = Logs();
             Assert.StartsWith("Auto Assembly Started - SO [SO: 000001]", logs.First());
