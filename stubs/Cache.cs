@@ -46,6 +46,13 @@ namespace PX.Data
         }
         Entry Locate(object row) => items.FirstOrDefault(e => e.Row == row)
             ?? items.FirstOrDefault(e => e.S != Status.Inserted && Dac.SameKeys(type, e.Row, row));
+        /// <summary>The cache's entry for a row, reading the stored rows first when the cache has none yet.</summary>
+        Entry LocateOrRead(object row)
+        {
+            if (Locate(row) is { } e) return e;
+            Rows();
+            return Locate(row);
+        }
 
         public object Insert(object row)
         {
@@ -63,7 +70,7 @@ namespace PX.Data
 
         public object Update(object row)
         {
-            var e = Locate(row) ?? (Rows() != null ? Locate(row) : null);
+            var e = LocateOrRead(row);
             if (e == null) return Insert(row);
             if (e.Row != row) Dac.CopyInto(type, row, e.Row);
             var old = e.Orig;
@@ -79,7 +86,7 @@ namespace PX.Data
 
         public object Delete(object row)
         {
-            var e = Locate(row) ?? (Rows() != null ? Locate(row) : null);
+            var e = LocateOrRead(row);
             if (e == null) return null;
             if (e.S == Status.Inserted) items.Remove(e); else e.S = Status.Deleted;
             if (current == e.Row) current = null;
