@@ -80,13 +80,14 @@ namespace PX.Data
         {
             var start = new Ctx { G = g, P = p, Def = outer?.Def, Rows = new(outer?.Rows ?? new()) };
             var results = new List<Ctx>();
+            var joined = Joins.Select(j => g.Caches[j.Table].Rows()).ToList();
             foreach (var row in g.Caches[From].Rows())
             {
                 var sets = new List<Ctx> { start.With(From, row) };
-                foreach (var j in Joins)
+                foreach (var (j, rows) in Joins.Zip(joined))
                     sets = sets.SelectMany(s =>
                     {
-                        var m = g.Caches[j.Table].Rows().Select(r => s.With(j.Table, r)).Where(j.On.Test).ToList();
+                        var m = rows.Select(r => s.With(j.Table, r)).Where(j.On.Test).ToList();
                         return m.Count > 0 || !j.Left ? m : new List<Ctx> { s.With(j.Table, null) };
                     }).ToList();
                 results.AddRange(sets.Where(s => Where == null || Where.Test(s)));
