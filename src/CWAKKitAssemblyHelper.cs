@@ -255,8 +255,8 @@ namespace DordaLin
 
         /// <summary>
         /// Returns how many whole kits the stock on hand allows, in the sales line's unit. Returns
-        /// 0 when the item has no kit specification, or when any component has no stock record or
-        /// not enough stock for one kit.
+        /// 0 when the item has no kit specification or no stock components, or when any component
+        /// has no stock record or not enough stock for one kit.
         /// </summary>
         internal static decimal? GetAvailableForAssemblyKitQuantity(PXGraph graph, PXCache sender, SOLine line)
         {
@@ -300,7 +300,7 @@ namespace DordaLin
 
             // The count is computed in the base unit and converted to the line's unit without
             // rounding.
-            decimal convertedCount = INUnitAttribute.ConvertFromBase(sender, line.InventoryID, line.UOM, count.Value, INPrecision.NOROUNDING);
+            decimal convertedCount = INUnitAttribute.ConvertFromBase(sender, line.InventoryID, line.UOM, count.GetValueOrDefault(), INPrecision.NOROUNDING);
             return convertedCount;
         }
 

@@ -35,7 +35,7 @@ namespace DordaLin.Tests
             Company(wheels: 7m, frames: 5m);
             Add(new INUnit { InventoryID = 100, FromUnit = "PAIR", UnitRate = 2m });
             var graph = PXGraph.CreateInstance<SOOrderEntry>();
-            decimal? Available(string uom = "EA") => CWAKKitAssemblyHelper.GetAvailableForAssemblyKitQuantity(graph, graph.Transactions.Cache, new SOLine { InventoryID = 100, SiteID = 1, UOM = uom });
+            decimal? Available(string uom = "EA", int item = 100) => CWAKKitAssemblyHelper.GetAvailableForAssemblyKitQuantity(graph, graph.Transactions.Cache, new SOLine { InventoryID = item, SiteID = 1, UOM = uom });
 
             Assert.Equal(3m, Available());
             Assert.Equal(1.5m, Available("PAIR"));
@@ -43,6 +43,8 @@ namespace DordaLin.Tests
             Assert.Equal(0m, Available());
             Add(new INLocationStatus { InventoryID = 102, SiteID = 1, LocationID = 12, QtyOnHand = 0.5m });
             Assert.Equal(0m, Available());
+            Add(new INKitSpecHdr { KitInventoryID = 103, RevisionID = "A" });
+            Assert.Equal(0m, Available(item: 103));
         }
 
         [Fact]
