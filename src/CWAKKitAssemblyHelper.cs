@@ -94,7 +94,7 @@ namespace DordaLin
                         BranchID = graph.Accessinfo.BranchID,
                         TranBranchID = graph.Accessinfo.BranchID,
                         SiteID = request.SiteID,
-                        LocationID = itemSiteInfo?.DfltReceiptLocationID ?? siteInfo.ReceiptLocationID,
+                        LocationID = itemSiteInfo?.DfltReceiptLocationID ?? siteInfo?.ReceiptLocationID,
                         UOM = request.UOM
                     });
 
@@ -146,7 +146,7 @@ namespace DordaLin
                         decimal? lAvailableQty = GetLineAvailableQty(graph, line.InventoryID, line.SubItemID, line.SiteID, line.LocationID);
 
                         var soOrderType = SOOrderType.PK.Find(graph, request.SourceSOLine?.OrderType);
-                        CWAKSOOrderTypeExt soOrderTypeExt = soOrderType.GetExtension<CWAKSOOrderTypeExt>();
+                        CWAKSOOrderTypeExt soOrderTypeExt = soOrderType?.GetExtension<CWAKSOOrderTypeExt>();
                         var kitItem = InventoryItem.PK.Find(graph, line.InventoryID);
                         var kitItemClass = INItemClass.PK.Find(graph, kitItem.ItemClassID);
                         // Stock may go negative only when both the sales order type flag and the
@@ -218,9 +218,10 @@ namespace DordaLin
 
         internal static decimal? GetLineAvailableQty(KitAssemblyEntry graph, int? inventoryID, int? subItemID, int? siteID, int? locationID)
         {
-            // Looked up by inventory, sub-item, site and location together.
+            // Looked up by inventory, sub-item, site and location together. No stock record there,
+            // or no location, counts as nothing available.
             INLocationStatus locStockHardAvailInfo = INLocationStatus.PK.Find(graph, inventoryID, subItemID, siteID, locationID);
-            return locStockHardAvailInfo.QtyHardAvail;
+            return locStockHardAvailInfo?.QtyHardAvail ?? 0m;
         }
 
         internal static INLocationStatus GetStockStatusInfo(int? invtID, int? siteID, int? locationID, PXGraph graph)

@@ -71,7 +71,7 @@ namespace DordaLin
                     return adapter.Get();
             }
 
-            // Assembly runs only when the shipment dialog was answered with a warehouse, or during
+            // Assembly runs only when the shipment dialog was confirmed with a warehouse, or during
             // mass processing. Otherwise the base action shows its dialog first and this action
             // runs again.
             if (IsSiteIDSpecifiedOnDialogBox() || adapter.MassProcess)
@@ -126,8 +126,9 @@ namespace DordaLin
                 if (!CWAKKitparams.Current.SiteID.HasValue)
                     CWAKKitparams.Current.SiteID = GetPreferedSiteID();
 
-                if (adapter.ExternalCall)
-                    CWAKKitparams.AskExt(true);
+                // A cancelled or closed dialog assembles nothing.
+                if (adapter.ExternalCall && CWAKKitparams.AskExt(true) != WebDialogResult.OK)
+                    return adapter.Get();
 
                 // A separate graph is handed to the long operation so the background work does not
                 // use the UI graph's state.
@@ -389,9 +390,9 @@ namespace DordaLin
             if (invt.KitItem == false) return false;
 
             var kitSpec = CWAKKitAssemblyHelper.GetKitSpecification(graph, inventoryID);
-            // A kit item with no specification gives a null record here. The result is true only
-            // when the extension is marked active.
-            var kitSpecExt = kitSpec.GetExtension<CWAKINKitSpecHdrExt>();
+            // A kit item with no specification gives a null record here, and the result is false.
+            // Otherwise it is true only when the extension is marked active.
+            var kitSpecExt = kitSpec?.GetExtension<CWAKINKitSpecHdrExt>();
             if (kitSpecExt?.UsrCWAKActive == true) return true;
 
             return false;
@@ -406,9 +407,9 @@ namespace DordaLin
 
         private bool IsSiteIDSpecifiedOnDialogBox()
         {
-            // The dialog counts as answered only when it returned a result and a warehouse was
+            // The dialog counts as answered only when it was confirmed with OK and a warehouse was
             // chosen.
-            return Base.soparamfilter.View.Answer != WebDialogResult.None && Base.soparamfilter.Current?.SiteID.HasValue == true;
+            return Base.soparamfilter.View.Answer == WebDialogResult.OK && Base.soparamfilter.Current?.SiteID.HasValue == true;
         }
 
         private IEnumerable<SOLine> GetCurrentSOLines()

@@ -34,10 +34,10 @@ namespace DordaLin
             // Enforce a Reason Code for Negative Qty's In Kits
             if (rowExt.UsrCWAKUseNegQtyInKits.GetValueOrDefault() && String.IsNullOrEmpty(rowExt.UsrCWAKNegReasonCode))
             {
-                // Only marks the field with an error here; the error level on the field is what
-                // stops the save.
-                e.Cache.RaiseExceptionHandling<CWAKSOOrderTypeExt.usrCWAKNegReasonCode>(
-                    row, rowExt.UsrCWAKNegReasonCode, new PXSetPropertyException(row,CWAKMessages.ReasonCodeRequired, PXErrorLevel.Error));
+                // Marks the field with the error and stops the save.
+                if (e.Cache.RaiseExceptionHandling<CWAKSOOrderTypeExt.usrCWAKNegReasonCode>(
+                    row, rowExt.UsrCWAKNegReasonCode, new PXSetPropertyException(row,CWAKMessages.ReasonCodeRequired, PXErrorLevel.Error)))
+                    throw new PXRowPersistingException(nameof(CWAKSOOrderTypeExt.UsrCWAKNegReasonCode), rowExt.UsrCWAKNegReasonCode, CWAKMessages.ReasonCodeRequired);
             } 
             
         }

@@ -131,7 +131,8 @@ namespace PX.Data
             Raise("FieldUpdated", f.Name, new PXEventArgs { Row = row, OldValue = old, NewValue = value });
             if (Locate(row) is { S: Status.Held } e) e.S = Status.Updated;
         }
-        public void RaiseExceptionHandling<F>(object row, object value, Exception e) where F : IBqlField => Errors[(row, Dac.Name(typeof(F)).ToLower())] = e;
+        /// <summary>Records the field's error; true, as no handler here takes the exception over, so the caller throws it.</summary>
+        public bool RaiseExceptionHandling<F>(object row, object value, Exception e) where F : IBqlField { Errors[(row, Dac.Name(typeof(F)).ToLower())] = e; return true; }
 
         internal void SetUI(object row, Type field, bool visible, bool value) => ui[(row, Dac.Name(field).ToLower(), visible)] = value;
         bool UI(object row, string field, bool visible, bool dflt) =>

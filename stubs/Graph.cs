@@ -136,8 +136,6 @@ namespace PX.Data
         protected virtual void PersistCore()
         {
             foreach (var c in Caches.All) c.RaiseRowPersisting();
-            var error = Caches.All.SelectMany(c => c.Errors.Values).OfType<PXSetPropertyException>().FirstOrDefault(e => e.ErrorLevel == PXErrorLevel.Error);
-            if (error != null) throw new PXException("Error: " + error.Message);
             foreach (var c in Caches.All) c.Persist();
         }
         public void Clear() { foreach (var c in Caches.All) c.Clear(); }
@@ -279,9 +277,9 @@ namespace PX.Data
     public enum PXErrorLevel { Warning, Error }
     public class PXSetPropertyException : PXException
     {
-        public PXErrorLevel ErrorLevel { get; }
-        public PXSetPropertyException(object row, string message, PXErrorLevel level) : base(message) { ErrorLevel = level; }
+        public PXSetPropertyException(object row, string message, PXErrorLevel level) : base(message) { }
     }
+    public class PXRowPersistingException : PXException { public PXRowPersistingException(string fieldName, object value, string message) : base(fieldName + ": " + message) { } }
     /// <summary>A question the host shows; it asks again once the view's answer is set.</summary>
     public class PXDialogRequiredException : PXException
     {

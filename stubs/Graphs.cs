@@ -131,7 +131,7 @@ namespace PX.Objects.SO
         {
             if (!adapter.MassProcess)
             {
-                soparamfilter.AskExt();
+                if (soparamfilter.AskExt() != WebDialogResult.OK) return adapter.Get();
                 shipDate = soparamfilter.Current.ShipDate;
                 siteID = soparamfilter.Current.SiteID;
             }

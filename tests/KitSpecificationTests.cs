@@ -7,11 +7,11 @@ namespace DordaLin.Tests
 {
     public class KitSpecificationTests : HostTest
     {
-        static INKitSpecMaint QuickAssemble(decimal qty)
+        static INKitSpecMaint QuickAssemble(decimal qty, int site = 1)
         {
             var screen = PXGraph.CreateInstance<INKitSpecMaint>();
             INKitSpecHdr hdr = screen.Hdr.Current = screen.Hdr.Select();
-            screen.Hdr.Cache.SetValueExt<CWAKINKitSpecHdrExt.usrCWAKSiteID>(hdr, 1);
+            screen.Hdr.Cache.SetValueExt<CWAKINKitSpecHdrExt.usrCWAKSiteID>(hdr, site);
             screen.Hdr.Cache.SetValueExt<CWAKINKitSpecHdrExt.usrCWAKUOM>(hdr, "EA");
             screen.Hdr.Cache.SetValueExt<CWAKINKitSpecHdrExt.usrCWAKQuickQty>(hdr, qty);
             screen.Actions["CWAKAssembleKits"].Press();
@@ -57,6 +57,29 @@ namespace DordaLin.Tests
             hdr.GetExtension<CWAKINKitSpecHdrExt>().UsrCWAKMessage = "Last result";
             screen.Hdr.Cache.SetValueExt<CWAKINKitSpecHdrExt.usrCWAKQuickQty>(hdr, 1m);
             Assert.Equal("", hdr.GetExtension<CWAKINKitSpecHdrExt>().UsrCWAKMessage);
+        }
+
+        [Fact]
+        public void MissingStockRecordCountsAsNoStockAndSiteOfOtherBranchLeavesHeaderLocationBlank()
+        {
+            Company(frameNegQty: true);
+            Add(new INItemSite { InventoryID = 102, SiteID = 1, DfltShipLocationID = 12 });
+
+            QuickAssemble(3m);
+
+            Assert.True(Assert.Single(All<INKitRegister>()).Released);
+            Assert.Equal((4m, -3m, 3m), (OnHand(101, 11), OnHand(102, 12), OnHand(100, 10)));
+            Assert.Contains(Logs(), l => l.StartsWith("Not enough qty on hand for [Frame]"));
+
+            Add(new INSite { SiteID = 2, BranchID = 2, ShipLocationID = 21 });
+            Add(new INItemSite { InventoryID = 101, SiteID = 2, DfltShipLocationID = 21 });
+            Add(new INItemSite { InventoryID = 102, SiteID = 2, DfltShipLocationID = 21 });
+            Add(new INLocationStatus { InventoryID = 101, SiteID = 2, LocationID = 21, QtyOnHand = 2m, QtyHardAvail = 2m });
+
+            QuickAssemble(1m, 2);
+
+            Assert.Equal(2, All<INKitRegister>().Count(d => d.Released == true));
+            Assert.Contains(Logs(), l => l.StartsWith("Assembly - Header Location ID is blank"));
         }
     }
 }

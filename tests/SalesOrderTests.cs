@@ -127,6 +127,10 @@ namespace DordaLin.Tests
             graph.Document.View.Answer = WebDialogResult.Yes;
             Assert.Throws<PXDialogRequiredException>(() => ship.Press());
             graph.soparamfilter.Current.SiteID = 1;
+            graph.soparamfilter.View.Answer = WebDialogResult.Cancel;
+            ship.Press();
+            Assert.Empty(Logs());
+            Assert.Empty(All<SOShipment>());
             graph.soparamfilter.View.Answer = WebDialogResult.OK;
             ship.Press();
 

@@ -45,7 +45,7 @@ namespace DordaLin.Tests
             screen.soordertype.Update(orderType);
             Assert.True(Enabled());
 
-            Assert.Throws<PXException>(() => screen.Save.Press());
+            Assert.Throws<PXRowPersistingException>(() => screen.Save.Press());
             Assert.Equal(CWAKMessages.ReasonCodeRequired, cache.GetStateExt(orderType, "UsrCWAKNegReasonCode").Error);
             Assert.Null(Assert.Single(All<SOOrderType>()).GetExtension<CWAKSOOrderTypeExt>().UsrCWAKUseNegQtyInKits);
 
