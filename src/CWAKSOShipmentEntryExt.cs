@@ -16,8 +16,7 @@ namespace DordaLin
     public class CWAKSOShipmentEntryExt : PXGraphExtension<SOShipmentEntry>
     {
         #region Selects
-        public FbqlSelect<SelectFromBase<INKitRegister, TypeArrayOf<IFbqlJoin>.Empty>,
-            INKitRegister>.View
+        public SelectFrom<INKitRegister>.View
             CWAKKitRegister;
         #endregion
         #region Event
@@ -42,10 +41,10 @@ namespace DordaLin
 
             // Deleted order links are copied out before the base save, because once it runs the
             // deleted rows leave the cache and the removed orders can no longer be found.
-            List<SOOrderShipment> restoredLines = new List<SOOrderShipment>();
+            List<SOOrderShipment> deletedLines = new List<SOOrderShipment>();
             foreach (SOOrderShipment line in Base.Caches[typeof(SOOrderShipment)].Deleted)
             {
-                restoredLines.Add(line);
+                deletedLines.Add(line);
             }
 
             baseMethod.Invoke();
@@ -54,19 +53,17 @@ namespace DordaLin
             if (licenseNotPresent) { return; }
 
             // If no order was taken off the shipment there is nothing to disassemble.
-            if (restoredLines.Count == 0) { return; }
+            if (deletedLines.Count == 0) { return; }
 
             // One kit assembly graph is created lazily and reused for every kit, and cleared
             // before each one.
             KitAssemblyEntry entry = null;
 
-            foreach (var line in restoredLines)
+            foreach (var line in deletedLines)
             {
-                SOShipmentEntry sOOrderShipmentEntry = Base;
-                object[] parameters = new object[] { line.OrderType, line.OrderNbr };
                 // Picks only production kit documents that were auto-assembled for this order and
                 // are not yet flagged disassembled; a null flag counts as not disassembled.
-                var items = SelectFrom<INKitRegister>.Where<CWAKINKitRegisterExt.usrCWAKSOOrderType.IsEqual<P.AsString>.And<CWAKINKitRegisterExt.usrCWAKSOOrderNbr.IsEqual<P.AsString>.And<CWAKINKitRegisterExt.usrCWAKAutoMode.IsEqual<True>.And<CWAKINKitRegisterExt.usrCWAKDisassembled.IsEqual<False>.Or<CWAKINKitRegisterExt.usrCWAKDisassembled.IsNull>>>>.And<PX.Objects.IN.INKitRegister.docType.IsEqual<INDocType.production>>>.View.Select(sOOrderShipmentEntry, parameters).FirstTableItems;
+                var items = SelectFrom<INKitRegister>.Where<CWAKINKitRegisterExt.usrCWAKSOOrderType.IsEqual<P.AsString>.And<CWAKINKitRegisterExt.usrCWAKSOOrderNbr.IsEqual<P.AsString>.And<CWAKINKitRegisterExt.usrCWAKAutoMode.IsEqual<True>.And<CWAKINKitRegisterExt.usrCWAKDisassembled.IsEqual<False>.Or<CWAKINKitRegisterExt.usrCWAKDisassembled.IsNull>>>>.And<INKitRegister.docType.IsEqual<INDocType.production>>>.View.Select(Base, line.OrderType, line.OrderNbr).FirstTableItems;
                 if (items == null) { continue; }
                 foreach (var item in items)
                 {
@@ -77,25 +74,21 @@ namespace DordaLin
                     // disassembly and flag change; kits completed earlier stay.
                     using (PXTransactionScope ts = new PXTransactionScope())
                     {
-                        PX.Objects.IN.INKitRegister copy = entry.Document.Current;
-                        KitAssemblyEntry kitAssemblyEntry = entry;
-                        parameters = new object[] { line.OrderType };
-                        SOOrderType header = SelectFrom<SOOrderType>.Where<SOOrderType.orderType.IsEqual<P.AsString>>.View.Select(kitAssemblyEntry, parameters);
+                        SOOrderType orderType = SelectFrom<SOOrderType>.Where<SOOrderType.orderType.IsEqual<P.AsString>>.View.Select(entry, line.OrderType);
 
-                        PXSelect<PX.Objects.IN.INKitRegister, Where<PX.Objects.IN.INKitRegister.docType, Equal<Optional<PX.Objects.IN.INKitRegister.docType>>>> kitRegisterView = entry.Document;
-                        PX.Objects.IN.INKitRegister INKitRegister = new INKitRegister();
-                        INKitRegister.DocType = "D";
-                        INKitRegister.TranDocType = "D";
-                        INKitRegister.InventoryID = item.InventoryID;
-                        INKitRegister.TranDate = entry.Accessinfo.BusinessDate;
-                        INKitRegister.BranchID = entry.Accessinfo.BranchID;
-                        INKitRegister.SiteID = item.SiteID;
-                        INKitRegister.LocationID = item.LocationID;
-                        INKitRegister.UOM = item.UOM;
+                        INKitRegister newDocument = new INKitRegister();
+                        newDocument.DocType = INDocType.Disassembly;
+                        newDocument.TranDocType = INDocType.Disassembly;
+                        newDocument.InventoryID = item.InventoryID;
+                        newDocument.TranDate = entry.Accessinfo.BusinessDate;
+                        newDocument.BranchID = entry.Accessinfo.BranchID;
+                        newDocument.SiteID = item.SiteID;
+                        newDocument.LocationID = item.LocationID;
+                        newDocument.UOM = item.UOM;
                         // The reason code is read from the order type extension; the order type
                         // row is expected to exist, because a missing row fails here.
-                        INKitRegister.ReasonCode = header.GetExtension<CWAKSOOrderTypeExt>().UsrCWAKNegReasonCode;
-                        copy = kitRegisterView.Insert(INKitRegister);
+                        newDocument.ReasonCode = orderType.GetExtension<CWAKSOOrderTypeExt>().UsrCWAKNegReasonCode;
+                        INKitRegister copy = entry.Document.Insert(newDocument);
 
                         copy.KitRevisionID = item.KitRevisionID;
                         copy.Qty = item.Qty;
@@ -106,12 +99,11 @@ namespace DordaLin
                         // Each generated component takes the location used by the same item on the
                         // original assembly; the lookup leaves out the kit line number, so the kit
                         // line itself is never matched.
-                        INComponentTran[] items2 = entry.Components.SelectMain();
-                        for (int i = 0; i < items2.Length; i++)
+                        INComponentTran[] components = entry.Components.SelectMain();
+                        for (int i = 0; i < components.Length; i++)
                         {
-                            INComponentTran specTran = items2[i];
-                            parameters = new object[] { item.DocType, item.RefNbr, item.KitLineNbr, specTran.InventoryID };
-                            INComponentTran componentTran = SelectFrom<INComponentTran>.Where<INComponentTran.docType.IsEqual<P.AsString>.And<INComponentTran.refNbr.IsEqual<P.AsString>>.And<INComponentTran.lineNbr.IsNotEqual<P.AsInt>>.And<INComponentTran.inventoryID.IsEqual<P.AsInt>>>.View.Select(sOOrderShipmentEntry, parameters);
+                            INComponentTran specTran = components[i];
+                            INComponentTran componentTran = SelectFrom<INComponentTran>.Where<INComponentTran.docType.IsEqual<P.AsString>.And<INComponentTran.refNbr.IsEqual<P.AsString>>.And<INComponentTran.lineNbr.IsNotEqual<P.AsInt>>.And<INComponentTran.inventoryID.IsEqual<P.AsInt>>>.View.Select(Base, item.DocType, item.RefNbr, item.KitLineNbr, specTran.InventoryID);
                             specTran.LocationID = componentTran.LocationID;
                             entry.Components.Update(specTran);
                         }

@@ -283,6 +283,7 @@ namespace PX.Data.BQL.Fluent
     {
         internal override void Apply(Query q) { q.From = typeof(T); q.AddJoins(typeof(TJoins)); }
         public class SingleTableOnly : SelectFromBase<T, TJoins> { }
+        public class View : FbqlSelect<SelectFromBase<T, TJoins>, T>.View { public View(PXGraph graph) : base(graph) { } }
         public class InnerJoin<X> { public class On<C> : SelectFromBase<T, On<C>>, IFbqlJoin { void IFbqlJoin.AddTo(Query q) { q.AddJoins(typeof(TJoins)); q.Joins.Add(new JoinNode { Table = typeof(X), On = q.Node(typeof(C)) }); } } }
         public class LeftJoin<X> { public class On<C> : SelectFromBase<T, On<C>>, IFbqlJoin { void IFbqlJoin.AddTo(Query q) { q.AddJoins(typeof(TJoins)); q.Joins.Add(new JoinNode { Table = typeof(X), On = q.Node(typeof(C)), Left = true }); } } }
         public class Where<C> : BqlNode
