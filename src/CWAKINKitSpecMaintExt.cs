@@ -1,4 +1,3 @@
-using System;
 using PX.Data;
 using PX.Data.BQL.Fluent;
 using PX.Objects.IN;
@@ -27,7 +26,7 @@ namespace DordaLin
     [PXUIField(DisplayName = "AKA Quick Assemble", Visible = false, Enabled = false)]
     [PXButton]
 
-    public virtual System.Collections.IEnumerable cWAKassembleKits(PXAdapter adapter)
+    public virtual System.Collections.IEnumerable cWAKAssembleKits(PXAdapter adapter)
     {
       // where we begin...
       INKitSpecHdr row = Base.Hdr.Current;
@@ -38,7 +37,6 @@ namespace DordaLin
       string UOM = kitExt.UsrCWAKUOM;
       // A missing quantity to build is treated as zero.
       decimal requestedQTY = kitExt.UsrCWAKQuickQty.GetValueOrDefault();
-      CWAKKitAssemblyHelper.AKAResponse asmResponse = new CWAKKitAssemblyHelper.AKAResponse();
 
       //save changes
       Base.Actions.PressSave();
@@ -46,8 +44,6 @@ namespace DordaLin
       // Inputs are copied to locals before this point, so the background work uses its own new
       // graph and reads nothing from this graph's caches.
       PXLongOperation.StartOperation(Base, () => {
-        try
-        {
         INKitSpecMaint docEntry = PXGraph.CreateInstance<INKitSpecMaint>();
         // Reloads the specification by kit item and revision so the background graph updates and
         // saves its own copy.
@@ -66,26 +62,17 @@ namespace DordaLin
         // line.
         SOLine LineDemand = new SOLine();
         //run the quick build script
-        CWAKKitAssemblyHelper assembleKits =
-          new CWAKKitAssemblyHelper();
         CWAKKitAssemblyHelper.AKARequest request =
           new CWAKKitAssemblyHelper.AKARequest(
             invtID, siteID, requestedQTY, UOM, revisionID, LineDemand, false);
 
-        asmResponse = CWAKKitAssemblyHelper.Assemble(request, null);
+        CWAKKitAssemblyHelper.Assemble(request, null);
         
 
         //update the kit specification record
         docEntry.Hdr.Update(target);
         //save
         docEntry.Actions.PressSave();
-
-      }
-      catch (Exception)
-      {
-        throw;
-      }
-      
       });
       // Returns at once; the assembly continues in the background.
       return adapter.Get();
