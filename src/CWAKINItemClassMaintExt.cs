@@ -24,10 +24,9 @@ namespace DordaLin
 
     protected virtual void _(Events.FieldUpdated<INItemClass, INItemClass.negQty> e)
     {
-      INItemClass row = (INItemClass)e.Row;
+      INItemClass row = e.Row;
       if (row == null) return;
 
-      CWAKINItemClassExt iNItemClassExt = row.GetExtension<CWAKINItemClassExt>();
       // Clearing negative quantity also clears the kit setting, so it cannot stay true while
       // negative quantity is off.
       if (!(bool)e.NewValue)

@@ -71,11 +71,8 @@ namespace DordaLin
                     graph = PXGraph.CreateInstance<KitAssemblyEntry>();
                 }
 
-                var header = graph.Document.Current;
-                var properties = graph.DocumentProperties.Current;
                 var producedItem = GetInventory(request.InventoryID, graph);
                 var producedItemCode = producedItem?.InventoryCD?.Trim();
-                var bqty = request.RequestedQty;
                 INSite siteInfo = GetSiteInfo(graph, request.SiteID, graph.Accessinfo.BranchID);
                 INItemSite itemSiteInfo = GetItemSiteInfo(graph, request.SiteID, request.InventoryID);
 
@@ -85,7 +82,7 @@ namespace DordaLin
                 using (PXTransactionScope ts = new PXTransactionScope())
                 {
                     /* Begin Header */
-                    header = graph.Document.Insert(new INKitRegister
+                    INKitRegister header = graph.Document.Insert(new INKitRegister
                     {
                         DocType = request.DocType,
                         TranDocType = request.TranDocType,
@@ -184,7 +181,7 @@ namespace DordaLin
                     // Read after the save so that it holds the reference number the save produced.
                     string assemblyRefNbr = header.RefNbr;
                     string assemblyDocType = header.DocType;
-                    akaResponse.logReferenceInfo = ($"{producedItemCode?.Trim()} qty of {request.RequestedQty}");
+                    akaResponse.logReferenceInfo = $"{producedItemCode} qty of {request.RequestedQty}";
 
                     // The document is taken off hold first, so the release action runs against a
                     // document that is no longer on hold.
@@ -277,7 +274,7 @@ namespace DordaLin
                 // default is null.
                 int? shipLocationId = siteInfo?.ShipLocationID;
                 if (itemSiteInfo != null)
-                    shipLocationId = itemSiteInfo?.DfltShipLocationID;
+                    shipLocationId = itemSiteInfo.DfltShipLocationID;
                 var status = GetStockStatusInfo(res.CompInventoryID, line.SiteID, shipLocationId, graph);
                 if (status == null)
                     return 0m;
@@ -301,8 +298,7 @@ namespace DordaLin
 
             // The count is computed in the base unit and converted to the line's unit without
             // rounding.
-            decimal convertedCount = INUnitAttribute.ConvertFromBase(sender, line.InventoryID, line.UOM, count.GetValueOrDefault(), INPrecision.NOROUNDING);
-            return convertedCount;
+            return INUnitAttribute.ConvertFromBase(sender, line.InventoryID, line.UOM, count.GetValueOrDefault(), INPrecision.NOROUNDING);
         }
 
         internal static INKitSpecHdr GetKitSpecification(PXGraph graph, int? inventoryID)

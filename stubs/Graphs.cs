@@ -27,8 +27,6 @@ namespace PX.Objects.IN
     {
         public PXSave<INKitRegister> Save;
         public PXSelect<INKitRegister, Where<INKitRegister.docType, Equal<Optional<INKitRegister.docType>>>> Document;
-        public PXSelect<INKitRegister, Where<INKitRegister.docType, Equal<Current<INKitRegister.docType>>,
-            And<INKitRegister.refNbr, Equal<Current<INKitRegister.refNbr>>>>> DocumentProperties;
         public PXSelect<INComponentTran, Where<INComponentTran.docType, Equal<Current<INKitRegister.docType>>,
             And<INComponentTran.refNbr, Equal<Current<INKitRegister.refNbr>>>>> Components;
         public PXAction<INKitRegister> releaseFromHold;
