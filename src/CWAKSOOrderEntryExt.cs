@@ -28,7 +28,7 @@ namespace DordaLin
 
             [PX.Objects.SO.OrderSiteSelector]
             [PXInt]
-            [PXUIFieldAttribute(DisplayName = "Warehouse ID", Required = true)]
+            [PXUIField(DisplayName = "Warehouse ID", Required = true)]
             public virtual int? SiteID { get; set; }
             #endregion
         }
@@ -284,12 +284,12 @@ namespace DordaLin
                     // On-demand mode subtracts what earlier non-automatic kit documents for this
                     // order already produced. Production documents add and other document types
                     // subtract.
-                    var allocatedKits = GraphHelper.RowCast<INKitRegister>(PXSelect<INKitRegister,
+                    var allocatedKits = PXSelect<INKitRegister,
                         Where<CWAKINKitRegisterExt.usrCWAKSOOrderType, Equal<P.AsString>,
                         And<CWAKINKitRegisterExt.usrCWAKSOOrderNbr, Equal<P.AsString>,
                         And<INKitRegister.kitInventoryID, Equal<P.AsInt>,
                         And<CWAKINKitRegisterExt.usrCWAKAutoMode, Equal<P.AsBool>>>>>>
-                        .Select(graph, line.OrderType, line.OrderNbr, line.InventoryID, false)).ToList();
+                        .Select(graph, line.OrderType, line.OrderNbr, line.InventoryID, false).RowCast<INKitRegister>().ToList();
 
                     decimal? sumAllocated = allocatedKits.Sum(k =>
                     {

@@ -23,7 +23,7 @@ namespace DordaLin
     public abstract class usrCWAKUseNegQtyInKits : BqlBool.Field<usrCWAKUseNegQtyInKits> { }
     #endregion
 
-    #region UsrNegQtyReasonCode
+    #region UsrCWAKNegReasonCode
     /// <summary>
     /// BqlField points to this extension's own field class; the selector offers only reason codes
     /// meant for assembly and disassembly.

@@ -122,7 +122,7 @@ namespace PX.Data
 
     public static class GraphHelper
     {
-        public static IEnumerable<T> RowCast<T>(IEnumerable rows) => rows.Cast<T>();
+        public static IEnumerable<T> RowCast<T>(this IEnumerable rows) => rows.Cast<T>();
     }
 
     // Classic BQL
