@@ -3,8 +3,6 @@ using PX.Common;
 using PX.Data;
 using PX.Objects.CS;
 using PX.Objects.IN;
-using DordaLin;
-using static DordaLin.CWAKMessages;
 
 namespace DordaLin
 {
